@@ -48,6 +48,11 @@ internal class Module
 
 internal class HashScanner
 {
+    static HashScanner()
+    {
+        Costura.AssemblyLoader.Attach();
+    }
+
     static async Task Main(string[] args)
     {
         Console.WriteLine(@"
