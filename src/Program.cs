@@ -73,7 +73,7 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
         }
         Directory.CreateDirectory($@"C:\Users\{Environment.UserName}\Mecha");
 
-        string amf = "https://files.example/tools/AM.exe";
+        string amf = Mecha.Properties.Settings.Default.AMDownloadUrl;
 
         string path1 = $@"C:\Users\{Environment.UserName}\Mecha\";
         string path2 = Path.Combine(path1, Path.GetFileName(amf));
@@ -188,7 +188,7 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
     {
         using (HttpClient hh = new HttpClient())
         {
-            string ulr = $"https://www.virustotal.com/api/v3/files/{sha1}";
+            string ulr = $"{Mecha.Properties.Settings.Default.VirusTotalFilesApi}{sha1}";
 
             hh.DefaultRequestHeaders.Add("x-apikey", apiKey);
 

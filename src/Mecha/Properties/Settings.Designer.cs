@@ -12,5 +12,23 @@ namespace Mecha.Properties
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://files.example/tools/AM.exe")]
+        public string AMDownloadUrl {
+            get {
+                return ((string)(this["AMDownloadUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://www.virustotal.com/api/v3/files/")]
+        public string VirusTotalFilesApi {
+            get {
+                return ((string)(this["VirusTotalFilesApi"]));
+            }
+        }
     }
 }
