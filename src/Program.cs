@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 
 internal class Module
 {
@@ -137,7 +138,8 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
                 string zsxx;
                 while (!h.EndOfStream) {
                     zsxx = await h.ReadLineAsync();
-                    string[] parts = zsxx.Split(',');
+                    string[] parts = Regex.Split(zsxx, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)").Select(c => c.Trim('"').Replace("\"\"", "\"")).ToArray();
+                    if (parts.Length < 9) continue;
                     string f_t = parts[2];
 
                     if (!DateTime.TryParse(f_t, out DateTime parsediD)) continue; if (parsediD < fechaDeEjecucion) continue;

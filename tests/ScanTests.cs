@@ -59,11 +59,12 @@ public class ScanTests : IDisposable
     public void ReportsOnlyTheKnownFilesExecutedSinceBoot()
     {
         var evil = Executed("evil.exe", "dropper.bin");
+        var comma = Executed("evil, 2.exe", "dropper2.bin");
         var clean = Executed("clean.exe");
         var old = Executed("old.exe", "old-dropper.bin");
         File.SetLastWriteTime(old.Path, new DateTime(2001, 1, 1));
 
-        var (code, output, res) = Run(Key, evil.Path, clean.Path, old.Path);
+        var (code, output, res) = Run(Key, evil.Path, comma.Path, clean.Path, old.Path);
 
         Assert.Equal(0, code);
         Assert.Contains($"[+] SHA1: {Sha1(evil.Content)}", res);
@@ -71,6 +72,7 @@ public class ScanTests : IDisposable
         Assert.Contains("[+] Name: evil.exe", res);
         Assert.Contains("[+] Names: dropper.bin", res);
         Assert.Contains($"[+] Scan URL: https://www.virustotal.com/gui/file/{Convert.ToHexStringLower(SHA256.HashData(evil.Content))}/detection", res);
+        Assert.Contains($"[+] FullPath: {comma.Path}{Environment.NewLine}[+] Name: evil, 2.exe", res);
         Assert.DoesNotContain(Sha1(clean.Content), res);
         Assert.DoesNotContain(Sha1(old.Content), res);
         Assert.Contains(res, output);

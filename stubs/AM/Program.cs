@@ -1,6 +1,6 @@
 // Stand-in for AM.exe, the Amcache parser that Mecha downloads and runs: this machine has no Windows and no Amcache.hve.
 // Usage: AM -f HIVE --csv DIR. Its stand-in hive is a text file with one executed file's path a line; for each it writes
-// the file's SHA1 and last write time into DIR\<yyyyMMddHHmmss>_Amcache_UnassociatedFileEntries.csv, and no file for none.
+// the file's SHA1 and last write time as CSV into DIR\<yyyyMMddHHmmss>_Amcache_UnassociatedFileEntries.csv, and no file for none.
 using System;
 using System.IO;
 using System.Linq;
@@ -30,6 +30,10 @@ class AmcacheParser
             sha1 = string.Concat(sha.ComputeHash(file).Select(b => b.ToString("x2")));
         }
         string written = File.GetLastWriteTime(path).ToString("yyyy-MM-dd HH:mm:ss");
-        return string.Join(",", "Unassociated", "", written, sha1, "False", path, Path.GetFileName(path), Path.GetExtension(path), "");
+        return string.Join(",", new[] { "Unassociated", "", written, sha1, "False", path, Path.GetFileName(path), Path.GetExtension(path), "" }.Select(Field));
     }
+
+    // A CSV field: quoted where it holds a comma or a quote, its quotes doubled.
+    static string Field(string value) =>
+        value.Contains(",") || value.Contains("\"") ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
 }
