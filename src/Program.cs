@@ -132,7 +132,7 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
             {
                 
                 string linea = await h.ReadLineAsync();
-                    TimeSpan tiempoDeEjecucion = TimeSpan.FromMilliseconds(Environment.TickCount);
+                    TimeSpan tiempoDeEjecucion = TimeSpan.FromMilliseconds((uint)Environment.TickCount);
                     DateTime fechaDeEjecucion = DateTime.Now - tiempoDeEjecucion;
 
                 string zsxx;
@@ -171,6 +171,7 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
                             }
                         } catch (Exception)
                         {
+                            Console.WriteLine($"[-] {s1hash}: {data}");
                             continue;
                         }
 
@@ -180,10 +181,11 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
         {
             Console.WriteLine("no encontré nada pa");
         }
+        File.AppendAllText($@"C:\Users\{Environment.UserName}\Mecha\res.txt", "");
         Process.Start("notepad.exe", $@"C:\Users\{Environment.UserName}\Mecha\res.txt");
         Process.Start(
                 "explorer.exe",
-                $@"C:\Users\{Environment.UserName}\Mecha\files"
+                $@"C:\Users\{Environment.UserName}\Mecha"
             );
     }
     static async Task<string> QueryVirusTotalAsync(string apiKey, string sha1)
