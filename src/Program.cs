@@ -16,28 +16,28 @@ internal class Module
     {
         try
         {
-            using (var provider1 = new System.Security.Cryptography.MD5CryptoServiceProvider())
-            using (var provider2 = new System.Security.Cryptography.AesCryptoServiceProvider())
+            using (var md5 = new System.Security.Cryptography.MD5CryptoServiceProvider())
+            using (var aes = new System.Security.Cryptography.AesCryptoServiceProvider())
             {
                 if (Assembly.GetCallingAssembly() != Assembly.GetExecutingAssembly())
                 {
                     return Environment.UserName;
                 }
-                var hash = provider1.ComputeHash(Encoding.UTF8.GetBytes("0123456"));
-                provider1.Clear();
-                provider1.Dispose();
+                var hash = md5.ComputeHash(Encoding.UTF8.GetBytes("0123456"));
+                md5.Clear();
+                md5.Dispose();
 
-                var bes = Convert.FromBase64String(s);
-                provider2.Padding = System.Security.Cryptography.PaddingMode.ISO10126;
-                provider2.Mode = System.Security.Cryptography.CipherMode.CBC;
-                provider2.Key = hash;
-                provider2.IV = hash;
-                var de = provider2.CreateDecryptor();
-                var final = de.TransformFinalBlock(bes, 0, bes.Length);
-                provider2.Clear();
-                provider2.Dispose();
+                var encrypted = Convert.FromBase64String(s);
+                aes.Padding = System.Security.Cryptography.PaddingMode.ISO10126;
+                aes.Mode = System.Security.Cryptography.CipherMode.CBC;
+                aes.Key = hash;
+                aes.IV = hash;
+                var decryptor = aes.CreateDecryptor();
+                var decrypted = decryptor.TransformFinalBlock(encrypted, 0, encrypted.Length);
+                aes.Clear();
+                aes.Dispose();
 
-                return Encoding.UTF8.GetString(final);
+                return Encoding.UTF8.GetString(decrypted);
             }
         } catch
         {
@@ -72,47 +72,46 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
         {
             Directory.Delete(outputPath, true);
         }
-        Directory.CreateDirectory($@"C:\Users\{Environment.UserName}\Mecha");
+        Directory.CreateDirectory(outputPath);
 
-        string amf = Mecha.Properties.Settings.Default.AMDownloadUrl;
+        string amDownloadUrl = Mecha.Properties.Settings.Default.AMDownloadUrl;
 
-        string path1 = $@"C:\Users\{Environment.UserName}\Mecha\";
-        string path2 = Path.Combine(path1, Path.GetFileName(amf));
+        string mechaFolder = $@"C:\Users\{Environment.UserName}\Mecha\";
+        string amPath = Path.Combine(mechaFolder, Path.GetFileName(amDownloadUrl));
         using (WebClient wc = new WebClient())
         {
-            wc.DownloadFile(amf, path2);
+            wc.DownloadFile(amDownloadUrl, amPath);
         }
 
-        string usr = Environment.UserName;
-        string cp = $@"-f C:\Windows\appcompat\Programs\Amcache.hve --csv ""C:\Users\{usr}\Mecha\\""";
-        var processes_as = new ProcessStartInfo
+        string user = Environment.UserName;
+        string amArguments = $@"-f C:\Windows\appcompat\Programs\Amcache.hve --csv ""C:\Users\{user}\Mecha\\""";
+        var amStart = new ProcessStartInfo
         {
-            FileName = $@"C:\users\{usr}\mecha\AM.exe",
-            Arguments = cp,
+            FileName = $@"C:\users\{user}\mecha\AM.exe",
+            Arguments = amArguments,
             RedirectStandardOutput = false,
             UseShellExecute = false,
             CreateNoWindow = true,
         };
         using (Process p = new Process())
         {
-            p.StartInfo = processes_as;
+            p.StartInfo = amStart;
             p.Start();
             p.WaitForExit();
         }
 
 
-        string path = $@"C:\Users\{Environment.UserName}\Mecha\";
-        string[] files = Directory.GetFiles(path, "*.csv");
-        string f_u = files.FirstOrDefault(f => f.Contains("Amcache_UnassociatedFileEntries"));
-        string k = "YOUR_VIRUSTOTAL_API_KEY";
+        string[] files = Directory.GetFiles(mechaFolder, "*.csv");
+        string unassociatedCsv = files.FirstOrDefault(f => f.Contains("Amcache_UnassociatedFileEntries"));
+        string apiKey = "YOUR_VIRUSTOTAL_API_KEY";
 
 
         Console.WriteLine("[!] I recommend to use your private api to avoid Public APIs saturation");
         Console.Write("Custom VirusTotal API Key: ");
-        string key = Console.ReadLine().Trim();
-        if (!string.IsNullOrEmpty(key))
+        string customKey = Console.ReadLine().Trim();
+        if (!string.IsNullOrEmpty(customKey))
         {
-            k = key;
+            apiKey = customKey;
         }
 
         Console.Clear();
@@ -126,52 +125,51 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
 > Amcache hash detector - invite.example/community <
                 wait until i scan");
 
-        if (f_u != null)
+        if (unassociatedCsv != null)
         {
-            using (StreamReader h = new StreamReader(f_u))
+            using (StreamReader reader = new StreamReader(unassociatedCsv))
             {
                 
-                string linea = await h.ReadLineAsync();
-                    TimeSpan tiempoDeEjecucion = TimeSpan.FromMilliseconds((uint)Environment.TickCount);
-                    DateTime fechaDeEjecucion = DateTime.Now - tiempoDeEjecucion;
+                await reader.ReadLineAsync();
+                    TimeSpan uptime = TimeSpan.FromMilliseconds((uint)Environment.TickCount);
+                    DateTime bootTime = DateTime.Now - uptime;
 
-                string zsxx;
-                while (!h.EndOfStream) {
-                    zsxx = await h.ReadLineAsync();
-                    string[] parts = Regex.Split(zsxx, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)").Select(c => c.Trim('"').Replace("\"\"", "\"")).ToArray();
+                string row;
+                while (!reader.EndOfStream) {
+                    row = await reader.ReadLineAsync();
+                    string[] parts = Regex.Split(row, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)").Select(field => field.Trim('"').Replace("\"\"", "\"")).ToArray();
                     if (parts.Length < 9) continue;
-                    string f_t = parts[2];
+                    string lastWrite = parts[2];
 
-                    if (!DateTime.TryParse(f_t, out DateTime parsediD)) continue; if (parsediD < fechaDeEjecucion) continue;
+                    if (!DateTime.TryParse(lastWrite, out DateTime lastWriteTime)) continue; if (lastWriteTime < bootTime) continue;
 
-                        string s1hash = parts[3];
+                        string sha1 = parts[3];
                         string filePath = parts[5];
                         string fileName = parts[6];
-                        string amcacheTime = parts[8];
-                        string data = await QueryVirusTotalAsync(k, s1hash);
+                        string data = await QueryVirusTotalAsync(apiKey, sha1);
 
 
                         try
                         {
                             JObject results = JObject.Parse(data);
                             JArray names = (JArray)results["data"]["attributes"]["names"];
-                            string scanUrl = (string)results["data"]["id"];
+                            string fileId = (string)results["data"]["id"];
 
 
                             string outputFilePath = $@"C:\Users\{Environment.UserName}\Mecha\res.txt";
                             using (StreamWriter writer = new StreamWriter(outputFilePath, true))
                             {
-                                await writer.WriteLineAsync($"[+] SHA1: {s1hash}");
+                                await writer.WriteLineAsync($"[+] SHA1: {sha1}");
                                 await writer.WriteLineAsync($"[+] FullPath: {filePath}");
                                 await writer.WriteLineAsync($"[+] Name: {fileName}");
                                 await writer.WriteLineAsync($"[+] Names: {string.Join(", ", names)}");
-                                await writer.WriteLineAsync($"[+] Executed on: {parsediD}");
-                                await writer.WriteLineAsync($"[+] Scan URL: https://www.virustotal.com/gui/file/{scanUrl}/detection");
+                                await writer.WriteLineAsync($"[+] Executed on: {lastWriteTime}");
+                                await writer.WriteLineAsync($"[+] Scan URL: https://www.virustotal.com/gui/file/{fileId}/detection");
                                 await writer.WriteLineAsync("- - - - - - - - - - - - - - - - - - - - - -");
                             }
                         } catch (Exception)
                         {
-                            Console.WriteLine($"[-] {s1hash}: {data}");
+                            Console.WriteLine($"[-] {sha1}: {data}");
                             continue;
                         }
 
@@ -190,15 +188,14 @@ _/      _/    _/_/_/    _/_/_/  _/    _/    _/_/_/
     }
     static async Task<string> QueryVirusTotalAsync(string apiKey, string sha1)
     {
-        using (HttpClient hh = new HttpClient())
+        using (HttpClient client = new HttpClient())
         {
-            string ulr = $"{Mecha.Properties.Settings.Default.VirusTotalFilesApi}{sha1}";
+            string url = $"{Mecha.Properties.Settings.Default.VirusTotalFilesApi}{sha1}";
 
-            hh.DefaultRequestHeaders.Add("x-apikey", apiKey);
+            client.DefaultRequestHeaders.Add("x-apikey", apiKey);
 
-            var mm = await hh.GetAsync(ulr);
-            string ss = await mm.Content.ReadAsStringAsync();
-            return ss;
+            var response = await client.GetAsync(url);
+            return await response.Content.ReadAsStringAsync();
         }
     }
 }
