@@ -14,22 +14,21 @@ namespace EmbeddedStrings
         protected static string[] strings;
         public static void Initialize()
         {
-            byte[] biteys = Convert.FromBase64String("U21pbGU=");
-            string textos = Encoding.UTF8.GetString(biteys);
-            manifestStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(textos);
+            byte[] nameBytes = Convert.FromBase64String("U21pbGU=");
+            string resourceName = Encoding.UTF8.GetString(nameBytes);
+            manifestStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
             reader = new BinaryReader(manifestStream);
             strings = ReadStrings();
         }
         public static string[] ReadStrings()
         {
-            List<string> ak = new List<string>();
-            int ji = reader.ReadInt32();
-            for (int i = 0; i < ji; i++)
+            List<string> list = new List<string>();
+            int count = reader.ReadInt32();
+            for (int i = 0; i < count; i++)
             {
-                string al = reader.ReadString();
-                ak.Add(al);
+                list.Add(reader.ReadString());
             }
-            return ak.ToArray();
+            return list.ToArray();
         }
 
         public static string GetString(int id)
